@@ -1,0 +1,9 @@
+namespace Zalbelia.CloudPrint.Model
+{
+    public class CloudPrintLogMessage
+    {
+        public required PrintMachineService PrintMachineService;
+        public required string ExceptionMessage;
+
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zalbelia.CloudPrint.Model;
+
+public class RegisterSuccessResponse {
+}

@@ -1,0 +1,41 @@
+using System;
+
+namespace Zalbelia.CloudPrint.Windows.Service.Config
+{
+    public class QaePrintConfig : ICloudPrintConfig
+    {
+        public string ApiUrl
+        {
+            get
+            {
+                return "https://qae-cloud-print-api.printhub.example/v1";
+            }
+        }
+
+        public string RegistrationDomain
+        {
+            get
+            {
+                return "qae-cloud-print-ui.printhub.example";
+            }
+        }
+
+        public string InstallLink
+        {
+            get
+            {
+                return "https://qae-cloud-print-ui.printhub.example/login";
+            }
+        }
+
+        public string Region => "us-west-2";
+
+        public string BucketName => "arn:aws:s3:us-west-2:<AWS_ACCOUNT_ID>:accesspoint/cloud-print-api-qae-bucket";
+
+        public bool LocalTesting => true;
+
+        public string UpdateUrl => "http://notice.updates.example/cloudbridge/";
+
+        public TimeSpan UpdateInternal { get { return new TimeSpan(0, 0, 5, 0); } }
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.Extensions.Logging;
+using Zalbelia.CloudPrint.Model;
+
+namespace Zalbelia.CloudPrint.Windows.Service.MQTT;
+
+public class MqttScannerContextFactory(ILoggerFactory loggerFactor)
+{
+    public MqttScannerContext Create(Scanner scanner, IMqttConnection connection, IMqttMessageHandler messageHandler)
+    {
+        return new(scanner, connection, messageHandler, loggerFactor.CreateLogger<IMqttScannerState>());
+    }
+}
