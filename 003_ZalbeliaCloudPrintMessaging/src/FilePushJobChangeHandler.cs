@@ -19,7 +19,7 @@ public class FilePushJobChangeHandler : IMessageHandler<FilePushJobChangeReq>
 		this.logger = logger;
 	}
 
-	public MessageType MessageType => MessageType.FilePushJobChange;
+	public MessageType MessageType => MessageType.FilePushChangeJob;
 	public async Task Handle(FilePushJobChangeReq message)
 	{
 		try

@@ -12,9 +12,9 @@ public class MessageDeserializerService
 		switch (messageType)
 		{
 		case MessageType.Ping: return JsonConvert.DeserializeObject<PingReq>(json);
-		case MessageType.Search: return JsonConvert.DeserializeObject<PrinterJobReq>(json);
+		case MessageType.PrintJob: return JsonConvert.DeserializeObject<PrinterJobReq>(json);
 		case MessageType.RefreshPrinters: return JsonConvert.DeserializeObject<RefreshPrintersReq>(json);
-		case MessageType.FilePushJobChange: return JsonConvert.DeserializeObject<FilePushJobChangeReq>(json);
+		case MessageType.FilePushChangeJob: return JsonConvert.DeserializeObject<FilePushJobChangeReq>(json);
 
 		default: throw new UnknownMessageTypeException($"Unknown message type of {messageType}");
 		}

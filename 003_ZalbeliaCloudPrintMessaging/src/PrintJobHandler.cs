@@ -25,7 +25,7 @@ public class PrintJobHandler : IMessageHandler<PrinterJobReq>
 		this.printJobStorageService = printJobStorageService;
 	}
 
-	public MessageType MessageType => MessageType.Search;
+	public MessageType MessageType => MessageType.PrintJob;
 
 	public async Task Handle(PrinterJobReq message)
 	{

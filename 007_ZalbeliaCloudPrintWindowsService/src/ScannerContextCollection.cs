@@ -66,7 +66,7 @@ public class ScannerContextCollection
         IScannerContext? result = scanner.Protocol switch
         {
             ScannerProtocol.TCP => CreateTCPScannerContext(scanner),
-            ScannerProtocol.Mqtt => CreateMqttScannerContext(scanner),
+            ScannerProtocol.MQTT => CreateMqttScannerContext(scanner),
             _ => null
         };
         

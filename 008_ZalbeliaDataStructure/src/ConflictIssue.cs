@@ -36,3 +36,11 @@ public interface IConflict<out TAction> where TAction : IAction
 {
     ConflictType Type { get; }
 }
+
+public interface IConflictIssue;
+
+public interface ISuccess;
+
+public interface IWarning;
+
+public interface ISuggestion;

@@ -68,4 +68,11 @@ public static class DictionaryExt {
             dict[e.Key] = e.Value;
         }
     }
+
+    /// <summary>
+    /// The token data of an API message as message variables; null gives an empty map.
+    /// </summary>
+    public static Dictionary<string, object> ConvertApiTokenData(this Dictionary<string, string>? tokenData) {
+        return tokenData.ToDictionarySafe(pair => pair.Key, pair => (object)pair.Value);
+    }
 }

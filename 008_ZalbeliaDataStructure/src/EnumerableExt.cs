@@ -178,4 +178,18 @@ public static class EnumerableExt {
             return enumerable.OrderByDescending(func);
         }
     }
+
+    /// <summary>
+    /// A new list with the items of first, then of second; a null list counts as empty.
+    /// </summary>
+    public static IReadOnlyList<T> SafeCombine<T>(this IReadOnlyList<T>? first, IReadOnlyList<T>? second) {
+        return (first ?? []).Concat(second ?? []).ToList();
+    }
+
+    /// <summary>
+    /// A new list with the items of values and then item; a null list counts as empty.
+    /// </summary>
+    public static IReadOnlyList<T> AddSafe<T>(this IReadOnlyList<T>? values, T item) {
+        return (values ?? []).Append(item).ToList();
+    }
 }

@@ -25,3 +25,10 @@ public class SuggestAction<TAction, TValue>(TAction action, TValue suggestion, s
 
     public ConflictType Type => ConflictType.Suggestion;
 }
+
+public class ActionRequired<TAction>(TAction action) : IConflict<TAction> where TAction : IAction
+{
+    public TAction Action { get; } = action;
+
+    public ConflictType Type => ConflictType.ActionRequired;
+}

@@ -15,3 +15,7 @@ public class ActionResultValue<TResult>(TResult result) : IActionResultValue<TRe
 {
     public TResult Result { get; } = result;
 }
+
+public interface IActionResult<out TResult>;
+
+public interface IActionResultIgnored<out TResult> : IActionResult<TResult>;

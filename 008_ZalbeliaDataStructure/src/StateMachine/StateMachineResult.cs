@@ -14,3 +14,5 @@ public class StateChanged<TState>(TState newState) : IStateMachineResult<TState>
 }
 
 public class DoAction<TState> : IStateMachineResult<TState>;
+
+public interface IStateMachineResult<TState>;

@@ -9,7 +9,6 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Linq.Expressions;
-using Zalbelia.Utils.Http;
 
 namespace Zalbelia.Utils.ColumnTracker;
 

@@ -30,5 +30,9 @@ public enum ApiResultMessageType
   /// <summary>
   /// Inquiry type is the most nuetral and is just a statement or question typically, even asking for a confirmation to proceed.
   /// </summary>
-  Inquiry
+  Inquiry,
+  /// <summary>
+  /// ErrorOccurred type, an error was met and reported while the request still completed; read like a warning
+  /// </summary>
+  ErrorOccurred
 }
