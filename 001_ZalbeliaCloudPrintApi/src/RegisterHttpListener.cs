@@ -57,6 +57,7 @@ public class RegisterHttpListener : IDisposable
 
         httpListener.Start();
         Task.Run(async () => await MainEventLoop());
+        browserOpenService.OpenBrowser(appData.InstallLink);
     }
 
     private void HeartbeatCheck(object? s)
