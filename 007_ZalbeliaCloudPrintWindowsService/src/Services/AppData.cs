@@ -64,6 +64,9 @@ namespace Zalbelia.CloudPrint.Windows.Service.Services
         public TimeSpan CheckInterval => this.config.UpdateInternal;
 
         public string WorkingDirectory => AppDomain.CurrentDomain.BaseDirectory;
-        public string BucketName => this.config.BucketName;
+        /// <summary>
+        /// The CLOUD_PRINT_BUCKET setting when it is set, else the environment's bucket.
+        /// </summary>
+        public string BucketName => Environment.GetEnvironmentVariable("CLOUD_PRINT_BUCKET") ?? this.config.BucketName;
     }
 }
