@@ -11,6 +11,8 @@ builder.Services.AddWindowsService(options => options.ServiceName = "ZalbeliaClo
 builder.Services.AddSingleton<IAppData>(new AppData(env, register));
 SetupCommonServices.Setup(builder.Services);
 builder.Services.AddHostedService<SqsWorkerService>();
+builder.Services.AddHostedService<ScannerWorkerService>();
+builder.Services.AddHostedService<FilePushWorkerService>();
 
 var host = builder.Build();
 host.Services.RegisterHandlers();
