@@ -2,7 +2,8 @@
 server, for runs and tests on this machine. Python with Flask and boto3.
 
 Serves under /api the routes the service calls, answering in the JSON form ResultJsonConverter
-reads ({"type": 0, "value": ...} or {"type": 1, "errors": [...]}). Registration tokens, scanners,
+reads ({"type": 0, "value": ...} or {"type": 1, "errors": [...]}); GET /stub/calls lists the calls
+received. Registration tokens, scanners,
 file-push directory maps, the MQTT broker port and the update version come from cloud_data.json
 (read again on every call, so edits take effect at once). Registering provisions moto at
 AWS_ENDPOINT_URL: a Cognito user pool and app client, a user with the organization's GlobalDbId,
@@ -32,6 +33,7 @@ printers = {}  # printer name -> Printer
 pongs = []
 fills = []
 jobs = []
+calls = []  # every call received, for /stub/calls
 
 
 def data():
@@ -51,6 +53,14 @@ def error(kind, message, status=200):
 @app.before_request
 def log_call():
     print(f"{request.method} {request.path} {request.get_data(as_text=True)}", flush=True)
+    if not request.path.startswith("/stub/"):
+        calls.append({"method": request.method, "path": request.path, "body": request.get_data(as_text=True)})
+
+
+@app.get("/stub/calls")
+def received_calls():
+    """The calls received so far, oldest first, so that a run or a test can read what arrived."""
+    return Response(json.dumps(calls), 200, mimetype="application/json")
 
 
 def aws(service, region):
