@@ -52,7 +52,7 @@ public class CloudPrintUpdater: IDisposable
                 {
                     try
                     {
-                        await Update();
+                        await Update().Unwrap();
                     }
                     catch (Exception e)
                     {

@@ -13,7 +13,7 @@ public class RestartWindowsService
         this.hostApplicationLifetime = hostApplicationLifetime;
     }
     
-    public void CrashServiceForRestart()
+    public virtual void CrashServiceForRestart()
     {
         var thread = new Thread((() =>
         {
