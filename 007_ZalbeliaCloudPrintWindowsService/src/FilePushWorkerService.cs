@@ -20,7 +20,7 @@ public class FilePushWorkerService(
     IAppData appData,
     ILogger<FilePushWorkerService> logger) : BackgroundService
 {
-    public TimeSpan PushInterval { get; init; } = TimeSpan.FromSeconds(10);
+    public TimeSpan PushInterval { get; set; } = TimeSpan.FromSeconds(10);
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {

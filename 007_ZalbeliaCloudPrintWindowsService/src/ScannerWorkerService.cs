@@ -20,7 +20,7 @@ public class ScannerWorkerService(
     private IMqttBroker? mqttBroker;
     private ScannerContextCollection? scannerContextCollection;
 
-    public TimeSpan UpdateInterval { get; init; } = TimeSpan.FromMinutes(1);
+    public TimeSpan UpdateInterval { get; set; } = TimeSpan.FromMinutes(1);
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
