@@ -48,8 +48,9 @@ public class FilePushTests
                 new { universalId = Guid.NewGuid(), name = "more", localDirectoryPath = second })));
             await host.Services.GetRequiredService<MessageRouter>().Route(new Model.Messaging.FilePushJobChangeReq
                 { Id = "change", MessageType = Model.Messaging.MessageType.FilePushChangeJob });
-            File.WriteAllText(Path.Combine(second, "three.txt"), "third");
-            WaitForCall("print-service/file-push-job", call => (string)call["fileNameAndExtension"]! == "three.txt");
+            var third = $"three-{Guid.NewGuid()}.txt";
+            File.WriteAllText(Path.Combine(second, third), "third");
+            WaitForCall("print-service/file-push-job", call => (string)call["fileNameAndExtension"]! == third);
         }
         finally
         {
