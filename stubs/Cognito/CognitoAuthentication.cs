@@ -6,10 +6,7 @@ using Amazon.Runtime;
 
 namespace Amazon.Extensions.CognitoAuthentication;
 
-public class CognitoUserPool(string poolId, string clientId, AmazonCognitoIdentityProviderClient provider)
-{
-    public string PoolID { get; } = poolId;
-}
+public class CognitoUserPool(string poolId, string clientId, AmazonCognitoIdentityProviderClient provider);
 
 public class InitiateSrpAuthRequest
 {
