@@ -3,15 +3,12 @@ using Amazon.S3.Model;
 using Amazon.SQS;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging.Abstractions;
 using Zalbelia.CloudPrint.Api;
-using Zalbelia.CloudPrint.Interface;
 using Zalbelia.CloudPrint.Messaging;
 using Zalbelia.CloudPrint.Model.Messaging;
 using Zalbelia.CloudPrint.Printers;
 using Zalbelia.CloudPrint.Printers.Windows;
 using Zalbelia.CloudPrint.Windows.Service;
-using Zalbelia.DataStructure;
 using Zalbelia.Utils;
 using static Zalbelia.CloudPrint.Tests.StandIns;
 

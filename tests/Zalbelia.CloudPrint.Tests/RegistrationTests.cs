@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
 using Zalbelia.CloudPrint.Api;
 using Zalbelia.CloudPrint.Messaging;

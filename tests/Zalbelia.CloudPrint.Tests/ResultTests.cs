@@ -1,7 +1,6 @@
 using System.Net;
 using Newtonsoft.Json;
 using Zalbelia.DataStructure;
-using Zalbelia.Utils.Global;
 
 namespace Zalbelia.CloudPrint.Tests;
 

@@ -1,14 +1,11 @@
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging.Abstractions;
 using MQTTnet;
 using MQTTnet.Protocol;
 using Newtonsoft.Json.Linq;
 using Zalbelia.CloudPrint.Model;
 using Zalbelia.CloudPrint.Windows.Service;
-using Zalbelia.CloudPrint.Windows.Service.MQTT;
-using Zalbelia.CloudPrint.Windows.Service.TCP;
 using static Zalbelia.CloudPrint.Tests.StandIns;
 
 namespace Zalbelia.CloudPrint.Tests;
