@@ -12,7 +12,7 @@ public static class DictionaryExt {
     /// added value is kept; otherwise adds and returns true.
     /// </summary>
     public static bool SafeAdd<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, [MaybeNullWhen(false)]TValue value) {
-        if (dict.SafeContainsKey(key)) {
+        if (key is null || dict.SafeContainsKey(key)) {
             return false;
         }
 

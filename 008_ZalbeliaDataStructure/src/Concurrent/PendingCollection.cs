@@ -75,7 +75,7 @@ public class PendingCollection<TKey, TValue> : IDisposable, IAsyncDisposable whe
         await timer.DisposeAsync();
     }
 
-    private struct PendingNode : IDisposable
+    private class PendingNode : IDisposable
     {
         public TKey Key { get; }
         public TValue Value { get; }
