@@ -1184,8 +1184,8 @@ public static class ConflictExt
         {
             ApiResultMessageType.Error => new ConflictFatal<T>([
                 new BaseMessage(
-                    message.Message,
                     message.Token,
+                    message.Message,
                     message.TokenData.AggregateSafe(new Dictionary<string, object>(1), (dict, keyValue) =>
                     {
                         dict[keyValue.Key] = keyValue.Value;
