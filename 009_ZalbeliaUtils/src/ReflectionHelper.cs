@@ -43,7 +43,7 @@ public static class ReflectionHelper
             foreach (var type in types)
             {
                 if (type.Namespace?.ToUpper().StartsWith("ZALBELIA") != true)
-                    break;
+                    continue;
                 if (type.Namespace?.StartsWith(thisNameSpace) == true && type.GetCustomAttributes(attribute).Any())
                 {
                     yield return type;

@@ -219,8 +219,7 @@ public class ZalbeliaJsonType : JsonConverter
 
     private static object? ReadInDictionary(JsonReader reader, Type objectType, JsonSerializer serializer)
     {
-        // The second generic argument is the type used for nested object or array values; keys and
-        // scalar values are added as the raw token values the reader produced.
+        // The generic arguments give the types that keys and values are read back as.
         var types = objectType.GenericTypeArguments;
         if (types.Length != 2)
         {
@@ -250,7 +249,7 @@ public class ZalbeliaJsonType : JsonConverter
                             while (reader.Read() && reader.TokenType != JsonToken.EndArray)
                             {
                                 reader.Read();
-                                var key = reader.Value!;
+                                var key = serializer.Deserialize(reader, types[0])!;
                                 reader.Read();
                                 if (reader.TokenType == JsonToken.StartObject ||
                                     reader.TokenType == JsonToken.StartArray)
@@ -260,7 +259,7 @@ public class ZalbeliaJsonType : JsonConverter
                                 }
                                 else
                                 {
-                                    var nvalue = reader.Value;
+                                    var nvalue = serializer.Deserialize(reader, type);
                                     map.Add(key, nvalue);
                                 }
 
