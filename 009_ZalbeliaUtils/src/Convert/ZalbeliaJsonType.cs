@@ -251,17 +251,7 @@ public class ZalbeliaJsonType : JsonConverter
                                 reader.Read();
                                 var key = serializer.Deserialize(reader, types[0])!;
                                 reader.Read();
-                                if (reader.TokenType == JsonToken.StartObject ||
-                                    reader.TokenType == JsonToken.StartArray)
-                                {
-                                    var nested = serializer.Deserialize(reader, type);
-                                    map.Add(key, nested);
-                                }
-                                else
-                                {
-                                    var nvalue = serializer.Deserialize(reader, type);
-                                    map.Add(key, nvalue);
-                                }
+                                map.Add(key, serializer.Deserialize(reader, type));
 
                                 // Skips to the pair's closing bracket so that the outer loop's
                                 // Read starts at the next pair; any extra elements after the value
