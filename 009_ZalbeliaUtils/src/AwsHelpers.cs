@@ -11,9 +11,8 @@ public static class AwsHelpers
     public static S3DocumentUri Parse(string bucketName, string documentUri)
     {
         bucketName = bucketName.ToLower();
-        documentUri = documentUri.ToLower();
 
-        var bucketPos = documentUri.IndexOf(bucketName);
+        var bucketPos = documentUri.IndexOf(bucketName, StringComparison.OrdinalIgnoreCase);
         if (bucketPos < 0)
             throw new S3DocumentParseException(documentUri, bucketName);
         var id = documentUri.IndexOf("/", bucketPos + bucketName.Length);

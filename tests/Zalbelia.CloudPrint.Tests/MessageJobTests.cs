@@ -9,7 +9,6 @@ using Zalbelia.CloudPrint.Model.Messaging;
 using Zalbelia.CloudPrint.Printers;
 using Zalbelia.CloudPrint.Printers.Windows;
 using Zalbelia.CloudPrint.Windows.Service;
-using Zalbelia.Utils;
 using static Zalbelia.CloudPrint.Tests.StandIns;
 
 namespace Zalbelia.CloudPrint.Tests;
@@ -165,16 +164,6 @@ public class MessageJobTests
         await router.Route(new RefreshPrintersReq { Id = "r" });
         await router.Route(new PingReq { Id = "p" });
         Assert.Equal(1, handled);
-    }
-
-    [Fact]
-    public void AwsHelpersParseSplitsBucketAndKey()
-    {
-        var parsed = AwsHelpers.Parse("cloud-print", "cloud-print/42/doc.pdf");
-
-        Assert.Equal("cloud-print", parsed.S3Bucket);
-        Assert.Equal("42/doc.pdf", parsed.DocumentKey);
-        Assert.Throws<S3DocumentParseException>(() => AwsHelpers.Parse("cloud-print", "other/42/doc.pdf"));
     }
 
     [Fact]

@@ -84,8 +84,8 @@ public class UtilsTests
     [Fact]
     public void AwsHelpersSplitTheBucketFromTheKeyOrSayWhichBucketIsMissing()
     {
-        var document = AwsHelpers.Parse("cloud-print", "qae-cloud-print/42/a/b.pdf");
-        Assert.Equal(("qae-cloud-print", "42/a/b.pdf"), (document.S3Bucket, document.DocumentKey));
+        var document = AwsHelpers.Parse("Cloud-Print", "qae-cloud-print/42/a/Invoice-March.PDF");
+        Assert.Equal(("qae-cloud-print", "42/a/Invoice-March.PDF"), (document.S3Bucket, document.DocumentKey));
 
         var error = Assert.Throws<S3DocumentParseException>(() => AwsHelpers.Parse("cloud-print", "other/42/a.pdf"));
         Assert.Equal(("other/42/a.pdf", "cloud-print"), (error.Uri, error.BucketName));
