@@ -179,7 +179,8 @@ public static class ConflictExt
             EntityConflictType.Success => new EntityConflictIssuePartialSuccess<TR, TCheckingType, TAction>(
                 ((EntityConflictSuccess<TR, TCheckingType, TAction>)result).Result,
                 result.CheckedValue,
-                oldIssue.Warnings
+                oldIssue.Warnings,
+                oldIssue.Issues
             ),
             EntityConflictType.Warning => BindIssuePartialWarning((EntityConflictWarning<TR, TCheckingType, TAction>)result),
             EntityConflictType.Issue => BindIssuePartialIssue((IEntityConflictIssue<TR, TCheckingType, TAction>)result),
@@ -222,7 +223,8 @@ public static class ConflictExt
             return new EntityConflictIssuePartialSuccess<TR, TCheckingType, TAction>(
                 entityConflictWarning.Result,
                 result.CheckedValue,
-                oldIssue.Warnings.SafeCombine(entityConflictWarning.Warnings).ToList()
+                oldIssue.Warnings.SafeCombine(entityConflictWarning.Warnings).ToList(),
+                oldIssue.Issues
             );
         }
     }

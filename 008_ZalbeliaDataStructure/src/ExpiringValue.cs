@@ -154,9 +154,10 @@ public partial class ExpiringValue<T> {
                     return;
                 }
                 
-                // Only the tick that swaps out this exact ErrorState starts a load; later ticks
-                // fail the swap and do nothing.
+                // Only the tick that swaps out this exact ErrorState stops its timer and starts a
+                // load.
                 if(SetState(new PendingState(), newState)) {
+                    newState.Dispose();
                     HandleEvent(new Load());
                 }
             }, null, timespan, timespan);
@@ -242,6 +243,9 @@ public partial class ExpiringValue<T> {
                     // If the state moved on, the event is re-dispatched instead of overwriting the
                     // newer state.
                     HandleEvent(@event);
+                } else {
+                    // A retry from ReloadFailedState stops that state's retry timer.
+                    (currentState as IDisposable)?.Dispose();
                 }
             } catch (Exception e) {
                 errorHandler(e);

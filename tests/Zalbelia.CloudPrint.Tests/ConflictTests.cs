@@ -39,6 +39,8 @@ public class ConflictTests
         var merged = Assert.IsAssignableFrom<IEntityConflictIssue<string, string, Need>>(Partial("name").SelectMany(_ => Required("size")));
         Assert.Equal(EntityConflictType.Issue, merged.Type);
         Assert.Equal(["name", "size"], merged.Issues.Keys.Order());
+        foreach (var next in new[] { Order("next"), Warned("Noted") })
+            Assert.Equal(["name"], ((IEntityConflictIssue<string, string, Need>)Partial("name").SelectMany(_ => next)).Issues.Keys);
         Assert.Equal(EntityConflictType.Fatal, Fatal().SelectMany<string, string, string, Need>(_ => throw new InvalidOperationException()).Type);
         Assert.Equal(EntityConflictType.Issue, Required("name").SelectMany<string, int, string, Need>(_ => throw new InvalidOperationException()).Type);
         var bound = await Warned("First").SelectMany((checkedValue, result) =>

@@ -14,13 +14,14 @@ public class StateMachineTests
         public void Dispose() => log.Add($"dispose {Name}");
     }
 
-    private class FreeState(string name, List<string> log) : IConcurrentState<FreeState>
+    private class FreeState(string name, List<string> log) : IConcurrentState<FreeState>, IDisposable
     {
         public readonly string Name = name;
         public ConcurrentStateMachineCtx<FreeState> Ctx { get; set; } = null!;
         public void Enter() => log.Add($"enter {Name}");
         public void Exit() => log.Add($"exit {Name}");
         public void Rejected() => log.Add($"rejected {Name}");
+        public void Dispose() => log.Add($"dispose {Name}");
     }
 
     [Fact]
@@ -43,7 +44,7 @@ public class StateMachineTests
         await slow;
 
         Assert.Equal("B", ((IActionResultValue<string>)await waiting).Result);
-        Assert.Equal(["dispose A", "exit A", "enter B with ctx True"], log);
+        Assert.Equal(["exit A", "dispose A", "enter B with ctx True"], log);
     }
 
     [Fact]
@@ -61,6 +62,6 @@ public class StateMachineTests
 
         var current = ctx.Action(state => (IActionResult<string>)new ActionResultValue<string>(state.Name));
         Assert.Equal("B", ((IActionResultValue<string>)current).Result);
-        Assert.Equal(["exit A", "enter B", "rejected C"], log);
+        Assert.Equal(["exit A", "dispose A", "enter B", "rejected C"], log);
     }
 }

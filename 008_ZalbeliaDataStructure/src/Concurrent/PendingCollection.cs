@@ -60,7 +60,8 @@ public class PendingCollection<TKey, TValue> : IDisposable, IAsyncDisposable whe
 
         foreach (var remove in removes)
         {
-            pendingCollection.TryRemove(remove.Key, out _);
+            // Only this node is removed: an entry claimed and added again under the key stays.
+            pendingCollection.TryRemove(new KeyValuePair<TKey, PendingNode>(remove.Key, remove));
         }
     }
 

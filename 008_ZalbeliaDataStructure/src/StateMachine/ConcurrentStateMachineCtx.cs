@@ -62,14 +62,14 @@ public class ConcurrentStateMachineCtx<TState>(TState initialState, ILogger<TSta
             // against a state that has since been replaced, but then its result is not applied.
             if (InterlockedNew.CompareExchange(ref currentState, changed.NewState, oldState))
             {
+                oldState.Exit();
                 if (oldState is IDisposable disposable)
                 {
-                    // The old state is disposed before its Exit runs, and the new state receives
+                    // The old state is disposed after its Exit runs, and the new state receives
                     // Ctx before its Enter runs.
                     disposable.Dispose();
                 }
 
-                oldState.Exit();
                 changed.NewState.Ctx = this;
                 changed.NewState.Enter();
                 Logger.LogDebug("Entering state: {}", changed.NewState.GetType());

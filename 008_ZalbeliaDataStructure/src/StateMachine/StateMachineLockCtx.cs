@@ -104,16 +104,16 @@ public class StateMachineLockCtx<TState>(TState initialState, ILogger<TState> lo
     {
         if (result is StateChanged<TState> changed)
         {
-            // The state is assigned before the old state is disposed and exited, so the new state
+            // The state is assigned before the old state is exited and disposed, so the new state
             // is already current while those run. No compare is needed because the semaphore is
             // held.
             currentState = changed.NewState;
+            oldState.Exit();
             if (oldState is IDisposable disposable)
             {
                 disposable.Dispose();
             }
 
-            oldState.Exit();
             changed.NewState.Ctx = this;
             changed.NewState.Enter();
             Logger.LogDebug("Entering state: {}", changed.NewState.GetType());
