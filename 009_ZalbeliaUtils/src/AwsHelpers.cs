@@ -16,6 +16,8 @@ public static class AwsHelpers
         if (bucketPos < 0)
             throw new S3DocumentParseException(documentUri, bucketName);
         var id = documentUri.IndexOf("/", bucketPos + bucketName.Length);
+        if (id < 0)
+            throw new S3DocumentParseException(documentUri, bucketName);
         var s3Bucket = documentUri.Substring(0, id);
         var documentKey = documentUri.Substring(id + 1);
         return new S3DocumentUri(s3Bucket, documentKey);

@@ -71,7 +71,7 @@ public static class DateTimeExt
 
         public int Compare(DateTime x, DateTime y)
         {
-            if (Math.Abs(x.Ticks - y.Ticks) / TicksASecond > 1)
+            if (Math.Abs(x.Ticks - y.Ticks) / TicksASecond >= 1)
                 return x.CompareTo(y);
             return 0;
         }

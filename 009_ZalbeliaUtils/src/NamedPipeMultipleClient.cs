@@ -56,7 +56,8 @@ public class NamedPipeMultipleClient : IDisposable, IAsyncDisposable
         {
             try
             {
-                var initialPipe = new NamedPipeClientStream(".", namedPipe, PipeDirection.InOut, PipeOptions.Asynchronous);
+                await using var initialPipe = new NamedPipeClientStream(".", namedPipe, PipeDirection.InOut, PipeOptions.Asynchronous);
+                Volatile.Write(ref currentPipe, initialPipe);
                 await initialPipe.ConnectAsync();
                 var readGuidBytes = await initialPipe.ReadAsync(buffer);
                 if (readGuidBytes == buffer.Length)

@@ -63,6 +63,9 @@ public class NamedPipeMultipleServer : IDisposable
                         var connectionId = Guid.NewGuid();
                         await initialPipe.WriteAsync(connectionId.ToByteArray());
                         HandleNewConnection(connectionId);
+                        // The client reads its connection id before the handshake pipe is freed for the next one.
+                        initialPipe.WaitForPipeDrain();
+                        initialPipe.Disconnect();
                     }
                 }
             }
@@ -87,6 +90,10 @@ public class NamedPipeMultipleServer : IDisposable
                     {
                         await pipe.WaitForConnectionAsync();
                         await namedPipeServerHandler.Run(connectionId, pipe);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogError(ex, ex.Message);
                     }
                     finally
                     {

@@ -1,3 +1,4 @@
+using System.Collections.Immutable;
 using System.Linq.Expressions;
 using System.Reflection;
 
@@ -140,17 +141,21 @@ public static class ReflectionHelper
         var type = typeof(T);
 
         var properties = new List<string>(8);
-        GetAllSettableFieldsRec("", type, properties);
+        GetAllSettableFieldsRec("", type, properties, [type]);
         return properties;
     }
 
-    private static void GetAllSettableFieldsRec(string path, Type type, List<string> properties)
+    /// <summary>
+    /// A property whose type is already being expanded on this path is listed as a field, so a
+    /// class that refers to itself, directly or through others, ends the descent there.
+    /// </summary>
+    private static void GetAllSettableFieldsRec(string path, Type type, List<string> properties, ImmutableHashSet<Type> expanding)
     {
         foreach (var prop in type.GetSettableProperties())
         {
-            if (prop.PropertyType.PotentialChildren())
+            if (prop.PropertyType.PotentialChildren() && !expanding.Contains(prop.PropertyType))
             {
-                GetAllSettableFieldsRec($"{path}{prop.Name}.", prop.PropertyType, properties);
+                GetAllSettableFieldsRec($"{path}{prop.Name}.", prop.PropertyType, properties, expanding.Add(prop.PropertyType));
             }
             else
             {

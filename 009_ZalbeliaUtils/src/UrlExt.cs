@@ -4,7 +4,7 @@ public static class UrlExt
 {
     public static string FixUrl(string url)
     {
-        if (url[^1] == '/')
+        if (url.EndsWith('/'))
         {
             return url[..(url.Length - 1)];
         }

@@ -50,6 +50,7 @@ public class ColumnTrackerTests
         Assert.False(flat.Contains(p => p.Age));
         Assert.False(Array.Empty<string>().Flat<Person>().HasColumn());
         Assert.True(((string[]?)null).Flat<Person>().Contains(p => p.Age));
+        Assert.True(((string[]?)null).Flat<Person>().WithChildren(p => p.Kids).Get(0).Contains(k => k.Age));
     }
 
     [Fact]

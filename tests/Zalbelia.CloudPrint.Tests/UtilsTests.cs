@@ -16,6 +16,8 @@ public class UtilsTests
         [JsonConverter(typeof(ZalbeliaJsonType))] public Dictionary<int, int> Counts { get; set; } = [];
         [JsonConverter(typeof(ZalbeliaJsonType))] public Dictionary<string, List<string>?> Lists { get; set; } = [];
         [JsonConverter(typeof(ZalbeliaJsonType))] public HashSet<string> Tags { get; set; } = [];
+        [JsonConverter(typeof(ZalbeliaJsonType))] public int Copies { get; set; }
+        [JsonConverter(typeof(ZalbeliaJsonType))] public List<string> Names { get; set; } = [];
     }
 
     private enum Shade
@@ -42,6 +44,7 @@ public class UtilsTests
     private class Inner
     {
         public int X { get; set; }
+        public Outer? Back { get; set; }
     }
 
     [Fact]
@@ -51,7 +54,7 @@ public class UtilsTests
         var json = JsonConvert.SerializeObject(new Tagged
         {
             When = wallClock, Day = new DateOnly(2026, 2, 3), Counts = new() { [7] = 1 },
-            Lists = new() { ["l"] = ["a", "b"], ["none"] = null }, Tags = ["x", "y"],
+            Lists = new() { ["l"] = ["a", "b"], ["none"] = null }, Tags = ["x", "y"], Copies = 2, Names = ["n"],
         });
 
         var tagged = JObject.Parse(json);
@@ -64,6 +67,8 @@ public class UtilsTests
         Assert.Equal(["a", "b"], back.Lists["l"]);
         Assert.Null(back.Lists["none"]);
         Assert.Equal(["x", "y"], back.Tags);
+        Assert.Equal(2, back.Copies);
+        Assert.Equal(["n"], back.Names);
     }
 
     [Fact]
@@ -125,7 +130,7 @@ public class UtilsTests
         Assert.Contains(typeof(IResultMonad<>), found);
         Assert.Contains(typeof(IResultValue<>), found);
 
-        Assert.Equal(["Name", "In.X", "Numbers", "When"], ReflectionHelper.GetAllSettableFieldsPath<Outer>());
+        Assert.Equal(["Name", "In.X", "In.Back", "Numbers", "When"], ReflectionHelper.GetAllSettableFieldsPath<Outer>());
         Assert.Equal("In.X", ReflectionHelper.GetFieldPathString((Outer o) => o.In.X));
         var outer = new Outer();
         ReflectionHelper.ToSetter((Outer o) => o.Name).Invoke(outer, "set");

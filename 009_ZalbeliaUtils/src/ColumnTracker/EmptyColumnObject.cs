@@ -79,9 +79,9 @@ public class EmptyColumnObjectTrueGeneric<T> : EmptyColumnObjectTrue, IColumnObj
 
     public IColumnArrayGeneric<TR> WithChildren<TR>(Expression<Func<T, IEnumerable<TR>>> field)
     {
-        // Even the all-true variant returns a real, empty ColumnArray, so its Count is 0 and
-        // enumeration yields no elements.
-        return new ColumnArray<TR>(Array.Empty<ColumnObject<TR>>());
+        // Every element of the list is fully selected, as the untyped form reports through
+        // ColumnArrayEmptyTrue.
+        return new ColumnArrayTrue<TR>();
     }
 
     public IColumnObjectGeneric<T> WhenColumn<TR>(Expression<Func<T, TR>> field, Action myAction)

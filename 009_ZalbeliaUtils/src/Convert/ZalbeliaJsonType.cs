@@ -2,8 +2,9 @@
  * Serializes DateTime, DateOnly, dictionaries and hash sets into a tagged JSON object, and reads
  * that shape back into the requested type. WriteJson always emits an object with a fixed name
  * marker and a type tag, and WriteFieldType picks the tag and payload, handing maps to
- * WriteDictionary and sets to WriteHashSet. ReadJson chooses its reader from the target type
- * alone, then scans the object's properties until it reaches the value property. CanConvert
+ * WriteDictionary and sets to WriteHashSet; any other value is written by the serializer as the
+ * payload. ReadJson chooses its reader from the target type alone, then scans the object's
+ * properties until it reaches the value property. CanConvert
  * accepts every type, so the writer and reader must agree on this layout for every type the
  * converter is attached to.
  */
@@ -78,12 +79,16 @@ public class ZalbeliaJsonType : JsonConverter
                 break;
             default:
                 
-                var type = value?.GetType().GetGenericTypeDefinition();
+                var type = value?.GetType() is { IsGenericType: true } generic ? generic.GetGenericTypeDefinition() : null;
                 writer.WriteValue(SET_TYPE);
                 writer.WritePropertyName(FIELD_VALUE);
                 if(type is not null && type.IsAssignableFrom(typeof(HashSet<>)))
                 {
                     WriteHashSet(writer, value, serializer);
+                }
+                else
+                {
+                    serializer.Serialize(writer, value);
                 }
                 break;
         }
@@ -192,26 +197,21 @@ public class ZalbeliaJsonType : JsonConverter
             return value;
         }
 
-        if (objectType.GetGenericTypeDefinition()?.IsAssignableTo(typeof(HashSet<>)) ?? false)
+        // Sets and every other type: on the value property the reader steps onto the payload and the
+        // serializer builds objectType from it; the loop then continues until the object's EndObject.
+        if (reader.TokenType == JsonToken.StartObject)
         {
-            if (reader.TokenType == JsonToken.StartObject)
+            while (reader.Read() && reader.TokenType != JsonToken.EndObject)
             {
-                // On the value property the reader steps onto the payload and the serializer
-                // builds objectType from it; the loop then continues until the object's EndObject.
-                while (reader.Read() && reader.TokenType != JsonToken.EndObject)
+                if (reader.TokenType == JsonToken.PropertyName)
                 {
-                    if (reader.TokenType == JsonToken.PropertyName)
+                    if ((string)reader.Value! == FIELD_VALUE)
                     {
-                        if ((string)reader.Value! == FIELD_VALUE)
-                        {
-                            reader.Read();
-                            value = serializer.Deserialize(reader, objectType);
-                        }
+                        reader.Read();
+                        value = serializer.Deserialize(reader, objectType);
                     }
                 }
             }
-
-            return value;
         }
 
         return value;
