@@ -129,7 +129,7 @@ namespace Zalbelia.CloudPrint.Printers.Windows
             {
                 // If the file is a pdf then use the adobe reader
                 var fi = new FileInfo(printFileInfo.File);
-                switch (fi.Extension)
+                switch (fi.Extension.ToLowerInvariant())
                 {
                     case ".pdf":
                         PrintUsingAdobe(printFileInfo);
