@@ -62,7 +62,7 @@ public class CloudPrintLogApi
         }
         catch (Exception e)
         {
-            logger.LogError("Failed to upload print service log", e);
+            logger.LogError(e, "Failed to upload print service log");
             return new ResultError<bool>(new List<BaseMessage>(),new List<BaseMessage>());
         }
     }
@@ -98,6 +98,6 @@ public class CloudPrintLogApi
     
     private void LoadConfigExceptionHandle(Exception exception)
     {
-        logger.LogError("ErrorLoadingConfig",exception);
+        logger.LogError(exception, "ErrorLoadingConfig");
     }
 }

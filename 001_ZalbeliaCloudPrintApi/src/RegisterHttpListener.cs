@@ -77,11 +77,12 @@ public class RegisterHttpListener : IDisposable
     {
         while (true)
         {
+            HttpListenerContext? context = null;
             try
             {
                 if (httpListener != null)
                 {
-                    var context = await httpListener.GetContextAsync();
+                    context = await httpListener.GetContextAsync();
                     var req = context.Request;
 
                     var from = new Uri(req.Headers["Origin"]!);
@@ -123,11 +124,17 @@ public class RegisterHttpListener : IDisposable
                                 case ParseRegisterUriType.CheckAcrobatLocation:
                                     await CheckAdobeLocation(parsed, context);
                                     break;
+                                default:
+                                    context.Response.StatusCode = 404;
+                                    context.Response.Close();
+                                    break;
                             }
                         }
                         else
                         {
                             logger.LogWarn("Invalid host name {}", null, typeof(RegisterHttpListener).FullName, from.Host);
+                            context.Response.StatusCode = 403;
+                            context.Response.Close();
                         }
                     }
                 }
@@ -135,6 +142,7 @@ public class RegisterHttpListener : IDisposable
             catch (Exception e)
             {
                 logger.LogError("Error occurred in listener loop!", e);
+                context?.Response.Abort();
             }
         }
     }

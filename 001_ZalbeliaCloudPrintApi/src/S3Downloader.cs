@@ -25,7 +25,7 @@ public class S3Downloader(
 
         var iamCreds = await cloudPrintCredentialStore.GetIamCreds();
 
-        var amazonS3 = new AmazonS3Client(
+        using var amazonS3 = new AmazonS3Client(
             iamCreds.AccessKey,
             iamCreds.SecretKey,
             iamCreds.Token,
@@ -36,7 +36,7 @@ public class S3Downloader(
             }
         );
 
-        var response = await amazonS3.GetObjectAsync(s3Request);
+        using var response = await amazonS3.GetObjectAsync(s3Request);
         var file = await machinePrinterService.WriteTempFile($"{Guid.NewGuid()}{fileExt}", response.ResponseStream);
 
         return file;

@@ -36,7 +36,7 @@ public class RegistrationTests
         Assert.Equal(1, (int)unknown!["type"]!);
         Assert.Equal("InvalidRegistrationToken", (string)unknown["errors"]![0]!["type"]!);
         Assert.Equal("InvalidBody", (string)(await Listener(HttpMethod.Post, "reinstall", ""))!["errors"]![0]!["type"]!);
-        Assert.Null(await Listener(HttpMethod.Get, "heartbeat", origin: "http://elsewhere.example"));
+        Assert.Equal(403, (int)(await Listener(HttpMethod.Get, "heartbeat", origin: "http://elsewhere.example"))!);
         Assert.Equal("AdobeNotFound", (string)(await Listener(HttpMethod.Get, "acrobat-location"))!["errors"]![0]!["type"]!);
         Assert.True((bool)(await Listener(HttpMethod.Post, "check-acrobat-location", $"{{\"location\":\"{ServiceDll}\"}}"))!["value"]!["value"]!);
         Assert.Equal("InvalidLocation",

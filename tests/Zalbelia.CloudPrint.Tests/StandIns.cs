@@ -96,7 +96,10 @@ public static class StandIns
         Eventually(() => Listener(HttpMethod.Get, "heartbeat").Result is not null, "the register listener to answer");
     }
 
-    /// <summary>A call to the register listener with the install page's Origin; null when it gives no answer in 3 s.</summary>
+    /// <summary>
+    /// A call to the register listener with the install page's Origin: its JSON, or its status code when it answers
+    /// with no body; null when it gives no answer in 3 s.
+    /// </summary>
     public static async Task<JToken?> Listener(HttpMethod method, string path, string? body = null, string origin = "http://localhost")
     {
         using var request = new HttpRequestMessage(method, $"http://localhost:8085/{path}");
@@ -106,7 +109,8 @@ public static class StandIns
         {
             using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(3));
             var response = await http.SendAsync(request, cancel.Token);
-            return JToken.Parse(await response.Content.ReadAsStringAsync());
+            var answer = await response.Content.ReadAsStringAsync();
+            return answer.Length > 0 ? JToken.Parse(answer) : (int)response.StatusCode;
         }
         catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
         {
