@@ -151,7 +151,7 @@ public class CloudPrintUpdater: IDisposable
     /// Note the way we upgrade a running service is odd.
     /// We cannot delete the file because it is running, but we can rename it.
     /// So,
-    /// 1. we download the new version.
+    /// 1. we download the new version, from the update server's host only.
     /// 2. rename cloud print to a delete me
     /// 3. Move the new file into the cloud print exe location
     /// 4. Restart the cloud print service
@@ -160,7 +160,13 @@ public class CloudPrintUpdater: IDisposable
     /// <returns></returns>
     public async Task<IResultMonad<bool>> UpdateRunningService(CloudPrintVersion version,  string currentDirectory, string exeFullPath)
     {
-        var result = await httpClient.GetAsync(new Uri(version.DownloadUrl));
+        var downloadUri = new Uri(version.DownloadUrl);
+        if (downloadUri.Host != new Uri(appData.UpdateUrl).Host)
+        {
+            return Result.Fatal<bool>("InvalidDownloadUrl", "The download is not on the update server: " + downloadUri.Host);
+        }
+
+        var result = await httpClient.GetAsync(downloadUri);
         switch (result.StatusCode)
         {
             case HttpStatusCode.OK:
@@ -187,7 +193,16 @@ public class CloudPrintUpdater: IDisposable
                     {
                         var existIgnoredFile = Path.Combine(currentDirectory, $"delete-me-{Guid.NewGuid()}{CLIENT_PRINT_SERVICE}");
                         File.Move(exeFullPath, existIgnoredFile);
-                        File.Move(extractedPath.FullName, exeFullPath);
+                        try
+                        {
+                            File.Move(extractedPath.FullName, exeFullPath);
+                        }
+                        catch
+                        {
+                            // The running exe goes back, so that the clean-up at the next start keeps it.
+                            File.Move(existIgnoredFile, exeFullPath);
+                            throw;
+                        }
                         restartWindowsService.CrashServiceForRestart();
                         return Result.Of(true);
 

@@ -85,13 +85,15 @@ public class SqsWorkerService :  BackgroundService
                 {
                     this.logger.LogError(e, "Deleting messages failed.");
                 }
+
+                retryCount = 0;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!stoppingToken.IsCancellationRequested)
             {
                 logger.LogError(ex, "Error occurred in main event loop.");
                 this.cloudPrintCredentialStore.Expire();
                 var interval = retryIntervalCalculate.Next(++retryCount);
-                await Task.Delay(interval);
+                await Task.Delay(interval, stoppingToken);
             }
         }
     }
@@ -101,7 +103,9 @@ public class SqsWorkerService :  BackgroundService
     {
         this.timer?.Dispose();
         this.timer = null;
-        return Task.FromResult(0);
+        this.updatePrinterTimer?.Dispose();
+        this.updatePrinterTimer = null;
+        return base.StopAsync(cancellationToken);
     }
 
     private void Pong(object? _obj)

@@ -124,6 +124,8 @@ public class MessageJobTests
         {
             await worker.StopAsync(CancellationToken.None);
         }
+
+        Assert.True(worker.ExecuteTask!.IsCompleted);
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using MQTTnet.Protocol;
 using Newtonsoft.Json.Linq;
 using Zalbelia.CloudPrint.Model;
 using Zalbelia.CloudPrint.Windows.Service;
+using Zalbelia.CloudPrint.Windows.Service.TCP;
 using static Zalbelia.CloudPrint.Tests.StandIns;
 
 namespace Zalbelia.CloudPrint.Tests;
@@ -135,6 +136,28 @@ public class ScannerTests
 
         Assert.Equal([id, id], added);
         Assert.Equal([id, id], removed);
+    }
+
+    [Fact]
+    public async Task TcpScannerThatClosesItsConnectionIsReconnectedAndEndsTerminatedOnDisconnect()
+    {
+        using var device = new TcpListener(IPAddress.Loopback, 0);
+        device.Start();
+        using var host = Host();
+        var id = Guid.NewGuid();
+        var scanner = Tcp(id, device);
+        var context = host.Services.GetRequiredService<TcpScannerContextFactory>()
+            .Create(scanner, new TcpConnection(scanner.ToTcpScanner()), host.Services.GetRequiredService<TcpMessageHandler>());
+
+        await context.Connect(CancellationToken.None);
+        (await device.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10))).Dispose();
+        using var again = await device.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(40));
+        await again.GetStream().WriteAsync("CODE-3\n"u8.ToArray());
+        Eventually(() => Job(id, "CODE-3"), "the scanner job after the reconnect");
+
+        await context.Disconnect(CancellationToken.None);
+        Assert.True(await Closed(again));
+        Eventually(() => context.GetState().Result is TcpScannerTerminatedState, "the terminated state");
     }
 
     [Fact]

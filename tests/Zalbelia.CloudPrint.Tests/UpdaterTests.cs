@@ -41,6 +41,7 @@ public class UpdaterTests : IDisposable
     {
         url = $"http://localhost:{FreePort()}/cloudbridge/";
         server.Prefixes.Add(url);
+        server.Prefixes.Add(url.Replace("localhost", "127.0.0.1"));
         server.Start();
         _ = Task.Run(async () =>
         {
@@ -65,10 +66,10 @@ public class UpdaterTests : IDisposable
 
     public void Dispose() => server.Close();
 
-    private void Answer(string version, string contentType = "application/zip", string entry = EXE)
+    private void Answer(string version, string contentType = "application/zip", string entry = EXE, string host = "localhost")
     {
         answers["/cloudbridge/cloud_version_file.json"] = ("application/json",
-            Encoding.UTF8.GetBytes($"{{\"Version\":\"{version}\",\"DownloadUrl\":\"{url}cloud_print.zip\"}}"));
+            Encoding.UTF8.GetBytes($"{{\"Version\":\"{version}\",\"DownloadUrl\":\"{url.Replace("localhost", host)}cloud_print.zip\"}}"));
         var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
         {
@@ -126,11 +127,12 @@ public class UpdaterTests : IDisposable
     }
 
     [Theory]
-    [InlineData("text/html", EXE, "Invalid content")]
-    [InlineData("application/x-zip-compressed", "readme.txt", "ExeNotFound")]
-    public async Task DownloadMustBeAZipHoldingTheExe(string contentType, string entry, string error)
+    [InlineData("text/html", EXE, "Invalid content", "localhost")]
+    [InlineData("application/x-zip-compressed", "readme.txt", "ExeNotFound", "localhost")]
+    [InlineData("application/zip", EXE, "InvalidDownloadUrl", "127.0.0.1")]
+    public async Task DownloadMustBeAZipHoldingTheExeOnTheUpdateServer(string contentType, string entry, string error, string host)
     {
-        Answer("9.9.9.9", contentType, entry);
+        Answer("9.9.9.9", contentType, entry, host);
         var (updater, restart) = Updater(url);
 
         var result = Assert.IsAssignableFrom<IResultError<bool>>(await updater.Update());

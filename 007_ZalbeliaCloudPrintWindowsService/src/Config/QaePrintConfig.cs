@@ -24,7 +24,7 @@ namespace Zalbelia.CloudPrint.Windows.Service.Config
         {
             get
             {
-                return "https://qae-cloud-print-ui.printhub.example/login";
+                return "https://qae-cloud-print-ui.printhub.example/install";
             }
         }
 

@@ -12,8 +12,7 @@ public class MqttScannerInitializedState(MqttScannerSharedState sharedState) : I
 
     public Task Connect(CancellationToken cancellationToken)
     {
-        SharedState.Connection.Connect(cancellationToken);
-        return Task.CompletedTask;
+        return SharedState.Connection.Connect(cancellationToken);
     }
 
     public Task Disconnect(CancellationToken cancellationToken)

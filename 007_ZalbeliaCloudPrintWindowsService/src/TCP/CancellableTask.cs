@@ -33,7 +33,14 @@ internal class CancellableTask : IDisposable
         if (!Started || Cancelled) return;
 
         await CancellationTokenSource.CancelAsync();
-        await RunningTask;
+        try
+        {
+            await RunningTask;
+        }
+        catch (OperationCanceledException)
+        {
+            // the task ended through the cancellation asked for here
+        }
         Cancelled = true;
     }
 }

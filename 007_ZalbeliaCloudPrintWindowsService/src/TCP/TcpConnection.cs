@@ -36,9 +36,10 @@ public class TcpConnectionMessageReceivedEventArgs : EventArgs
 
 public class TcpConnection : ITcpConnection
 {
-    private readonly TcpClient Client;
+    private TcpClient Client;
     private readonly TcpScanner Scanner;
     private CancellableTask ListeningTask = CancellableTask.CompletedTask;
+    private CancellationToken ConnectCancellationToken;
 
     public TcpConnection(TcpScanner scanner)
     {
@@ -53,6 +54,7 @@ public class TcpConnection : ITcpConnection
 
     public async Task Connect(CancellationToken cancellationToken)
     {
+        ConnectCancellationToken = cancellationToken;
         try
         {
             await Client.ConnectAsync(Scanner.HostName, Scanner.Port, cancellationToken);
@@ -75,13 +77,21 @@ public class TcpConnection : ITcpConnection
         while (!cancellationToken.IsCancellationRequested)
             try
             {
-                if (await streamReader.ReadLineAsync(cancellationToken) is not { } line) continue;
-                OnMessageReceived(new TcpConnectionMessageReceivedEventArgs(line));
+                if (await streamReader.ReadLineAsync(cancellationToken) is not { } line) break;
+                await OnMessageReceived(new TcpConnectionMessageReceivedEventArgs(line));
             }
             catch
             {
                 await Task.Delay(TimeSpan.FromSeconds(10), cancellationToken);
             }
+
+        // The scanner closed the connection (no Disconnect asked for it): the context reconnects
+        // with a new client, as a client that has been connected cannot connect again.
+        if (!cancellationToken.IsCancellationRequested)
+        {
+            Client = new TcpClient();
+            await OnDisconnected(new TcpConnectionDisconnectedEventArgs(false, ConnectCancellationToken));
+        }
     }
 
     public async Task Disconnect(CancellationToken cancellationToken)

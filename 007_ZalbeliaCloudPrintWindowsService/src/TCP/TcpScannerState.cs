@@ -92,8 +92,7 @@ public class TcpScannerInitializedState : ITcpScannerState
 
     public Task Connect(CancellationToken cancellationToken)
     {
-        SharedState.Connection.Connect(cancellationToken);
-        return Task.CompletedTask;
+        return SharedState.Connection.Connect(cancellationToken);
     }
 
     public Task Disconnect(CancellationToken cancellationToken)
