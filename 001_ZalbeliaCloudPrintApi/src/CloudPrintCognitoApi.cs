@@ -10,8 +10,7 @@ namespace Zalbelia.CloudPrint.Api
     public class CloudPrintCognitoApi
     {
         HttpClient httpClient = new HttpClient();
-        private readonly IAppData appData
-        ;
+        private readonly IAppData appData;
         private readonly CloudPrintCredentialStore cloudPrintCredentialStore;
 
         public CloudPrintCognitoApi(IAppData appData, CloudPrintCredentialStore cloudPrintCredentialStore)

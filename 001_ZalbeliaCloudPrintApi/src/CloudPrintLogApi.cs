@@ -56,9 +56,8 @@ public class CloudPrintLogApi
         
         try
         {
-            var rtn = Result.Select(await cloudPrintCognitoApi.Post<CloudPrintLog, SingleResponse<bool>>("log", log),
+            return Result.Select(await cloudPrintCognitoApi.Post<CloudPrintLog, SingleResponse<bool>>("log", log),
                 s => s.Value);
-            return rtn;
         }
         catch (Exception e)
         {

@@ -13,8 +13,7 @@ namespace Zalbelia.CloudPrint.Api
     public class CloudPrintPublicApi
     {
         HttpClient httpClient = new HttpClient();
-        private readonly IAppData appData
-        ;
+        private readonly IAppData appData;
 
         public CloudPrintPublicApi(IAppData appData)
         {

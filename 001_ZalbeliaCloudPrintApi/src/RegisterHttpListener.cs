@@ -87,12 +87,12 @@ public class RegisterHttpListener : IDisposable
 
                     var from = new Uri(req.Headers["Origin"]!);
 
-                    var requestOrigin = req.Url!;
-                    if (requestOrigin != null && from != null)
+                    var requestUrl = req.Url!;
+                    if (requestUrl != null && from != null)
                     {
                         if (from.Host == appData.RegistrationDomain)
                         {
-                            var parsed = ParseRegisterUri.Parse(requestOrigin);
+                            var parsed = ParseRegisterUri.Parse(requestUrl);
                             switch (parsed.ParseRegisterUriType)
                             {
                                 case ParseRegisterUriType.Register:
@@ -168,9 +168,9 @@ public class RegisterHttpListener : IDisposable
     private async Task CheckAdobeLocation(ParseRegisterUri parseRegisterUri, HttpListenerContext context)
     {
         using var reader = new StreamReader(context.Request.InputStream);
-        var x = await reader.ReadToEndAsync();
-        var bCheck = JsonConvert.DeserializeObject<AdobeLocation>(x);
-        if (bCheck != null  && machinePrinterService.IsAcrobat(bCheck.Location))
+        var bodyJson = await reader.ReadToEndAsync();
+        var adobeLocation = JsonConvert.DeserializeObject<AdobeLocation>(bodyJson);
+        if (adobeLocation != null  && machinePrinterService.IsAcrobat(adobeLocation.Location))
         {
             UpdateRequest(
                 context, 

@@ -37,8 +37,6 @@ public class S3Downloader(
         );
 
         using var response = await amazonS3.GetObjectAsync(s3Request);
-        var file = await machinePrinterService.WriteTempFile($"{Guid.NewGuid()}{fileExt}", response.ResponseStream);
-
-        return file;
+        return await machinePrinterService.WriteTempFile($"{Guid.NewGuid()}{fileExt}", response.ResponseStream);
     }
 }
