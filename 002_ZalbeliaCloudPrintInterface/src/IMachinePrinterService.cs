@@ -13,6 +13,6 @@ namespace Zalbelia.CloudPrint.Interface
         bool IsAcrobat(string path);
         Task Print(PrintFileInfo printFileInfo);
         Task<string> WriteTempFile(string name, Stream stream);
-        bool ServiceExits();
+        bool ServiceExists();
     }
 }

@@ -111,7 +111,7 @@ namespace Zalbelia.CloudPrint.Printers.Windows
         /// Checks if the service is installed
         /// </summary>
         /// <returns></returns>
-        public bool ServiceExits() => ServiceController.GetServices().Any(s => s.ServiceName == SERVICE_NAME);
+        public bool ServiceExists() => ServiceController.GetServices().Any(s => s.ServiceName == SERVICE_NAME);
 
         /// <summary>
         /// Gets a value indicating whether the adobe acrobat file exists at the given path
