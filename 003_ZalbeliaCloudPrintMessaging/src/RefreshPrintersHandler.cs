@@ -34,7 +34,6 @@ public class RefreshPrintersHandler : IMessageHandler<RefreshPrintersReq>
 			{
 				logger.LogError(ex.Message, ex);
 			}
-			return;
 		});
 
 		return Task.FromResult(0);
