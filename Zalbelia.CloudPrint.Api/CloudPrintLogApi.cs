@@ -24,7 +24,7 @@ public class CloudPrintLogApi
         params object[] tokenArgs)
     {
         logger.LogError(exception, token, tokenArgs);
-        _=Task.Run(() => Log(CloudPrintConfigType.ErrorLog, token, exception, caller, tokenArgs));
+        _=Task.Run(() => Log(CloudPrintLogType.ErrorLog, token, exception, caller, tokenArgs));
     }
 
 
@@ -32,14 +32,14 @@ public class CloudPrintLogApi
         params object[] tokenArgs)
     {
         logger.LogWarning(exception, token, tokenArgs);
-        _=Task.Run(() => Log(CloudPrintConfigType.WarnLog, token, exception, caller, tokenArgs));
+        _=Task.Run(() => Log(CloudPrintLogType.WarnLog, token, exception, caller, tokenArgs));
     }
 
     public void LogInfo(string token, Exception? exception = null, [CallerMemberName] string caller = "",
         params object[] tokenArgs)
     {
         logger.LogInformation(exception, token, tokenArgs);
-        _=Task.Run(() => Log(CloudPrintConfigType.InfoLog, token, exception, caller, tokenArgs));
+        _=Task.Run(() => Log(CloudPrintLogType.InfoLog, token, exception, caller, tokenArgs));
     }
 
     private async Task<IResultMonad<bool>> Log(string logType, string token, Exception? exception, string callMemberName,

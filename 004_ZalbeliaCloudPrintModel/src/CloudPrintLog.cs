@@ -9,7 +9,7 @@ public class CloudPrintLog
     public string StackTrace { get; set; }
 }
 
-public static class CloudPrintConfigType {
+public static class CloudPrintLogType {
     public static string ErrorLog => "Error";
     public static string WarnLog => "Warning";
     public static string InfoLog => "Information";
