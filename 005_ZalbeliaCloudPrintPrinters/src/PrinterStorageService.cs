@@ -21,17 +21,17 @@ public class PrinterStorageService
 
     public async Task<IResultMonad<UpdatePrinterRsp>> UpdatePrinters()
     {
-        var printerNmaes = machinePrinterService.GetMachinePrintersNames();
+        var printerNames = machinePrinterService.GetMachinePrintersNames();
 
         var printerPageSizes = new Dictionary<string, List<PrinterPageSize>>();
-        printerNmaes.ForEach(p => 
+        printerNames.ForEach(p => 
         { 
             printerPageSizes.Add(p, machinePrinterService.GetMachinePrinterPageSize(p)); 
         });
 
         var rqModel = new UpdatePrintersRq()
         {
-            PrinterNames = printerNmaes,
+            PrinterNames = printerNames,
             PrinterPageSizes = printerPageSizes
         };
 

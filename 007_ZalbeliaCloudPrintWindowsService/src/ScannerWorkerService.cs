@@ -13,7 +13,7 @@ namespace Zalbelia.CloudPrint.Windows.Service;
 public class ScannerWorkerService(
     ScannerContextCollectionFactory scannerContextCollectionFactory,
     ScannersStorageService scannersStorageService,
-    PrintMahcineStorageService printMahcineStorageService,
+    PrintMachineStorageService printMachineStorageService,
     CloudPrintRegistrationService cloudPrintRegistrationService,
     ILogger<ScannerWorkerService> logger) : BackgroundService
 {
@@ -33,7 +33,7 @@ public class ScannerWorkerService(
         {
             try
             {
-                var broker = new MqttBroker(await printMahcineStorageService.GetMqttBrokerPort().Unwrap());
+                var broker = new MqttBroker(await printMachineStorageService.GetMqttBrokerPort().Unwrap());
                 await broker.Start();
                 mqttBroker = broker;
             }

@@ -52,7 +52,7 @@ public static class SetupCommonServices
             .AddSingleton<TcpMessageHandler>()
             .AddSingleton<ScannerJobApiService>()
             .AddSingleton<ScannersStorageService>()
-            .AddSingleton<PrintMahcineStorageService>()
+            .AddSingleton<PrintMachineStorageService>()
             .AddSingleton<FilePushJobChangeHandler>();
     }
 

@@ -5,11 +5,11 @@ using Zalbelia.DataStructure;
 
 namespace Zalbelia.CloudPrint.Printers;
 
-public class PrintMahcineStorageService
+public class PrintMachineStorageService
 {
     private CloudPrintCognitoApi cloudPrintCognitoApi;
     private const string ROUTE = "printmachineservice";
-    public PrintMahcineStorageService(CloudPrintCognitoApi cloudPrintCognitoApi)
+    public PrintMachineStorageService(CloudPrintCognitoApi cloudPrintCognitoApi)
     {
         this.cloudPrintCognitoApi = cloudPrintCognitoApi;
     }
