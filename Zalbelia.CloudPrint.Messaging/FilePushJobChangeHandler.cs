@@ -24,7 +24,7 @@ public class FilePushJobChangeHandler : IMessageHandler<FilePushJobChangeReq>
 	{
 		try
 		{
-			await filePushDirectoryMapsStorageService.LoadFiles();
+			await filePushDirectoryMapsStorageService.LoadDirectoryMaps();
 			await rpcService.Fill(new RpcFillReq { MessageId = message.Id, Value = "true" });
 		}
 		catch (Exception ex)

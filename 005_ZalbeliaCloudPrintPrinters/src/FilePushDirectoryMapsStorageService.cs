@@ -28,7 +28,7 @@ public class FilePushDirectoryMapsStorageService
     public Task<IResultMonad<List<FilePushDirectoryMap>>> GetFilePushDirectoryMapsFromService() =>
         cloudPrintCognitoApi.Get<List<FilePushDirectoryMap>>(ROUTE, null);
 
-    public async Task LoadFiles()
+    public async Task LoadDirectoryMaps()
     {
         try
         {
@@ -38,6 +38,5 @@ public class FilePushDirectoryMapsStorageService
         {
             logger.LogError(e, "Error getting directory maps");
         }
-        return;
     }
 }

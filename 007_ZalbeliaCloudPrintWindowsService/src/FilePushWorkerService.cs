@@ -29,7 +29,7 @@ public class FilePushWorkerService(
             await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);
         }
 
-        await filePushDirectoryMapsStorageService.LoadFiles();
+        await filePushDirectoryMapsStorageService.LoadDirectoryMaps();
         while (!stoppingToken.IsCancellationRequested)
         {
             foreach (var directoryMap in filePushDirectoryMapsStorageService.DirectoryMaps)
