@@ -30,16 +30,16 @@ namespace Zalbelia.CloudPrint.Printers.Windows
         /// <returns></returns>
         public List<string> GetMachinePrintersNames()
         {
-            var _return = new List<string>();
+            var printerNames = new List<string>();
             var printers = PrinterSettings.InstalledPrinters;
             foreach (var printer in printers)
             {
                 if (ImportPrinter(printer.ToString()))
                 {
-                    _return.Add(printer.ToString());
+                    printerNames.Add(printer.ToString());
                 }
             }
-            return _return;
+            return printerNames;
         }
 
         /// <summary>
@@ -68,19 +68,19 @@ namespace Zalbelia.CloudPrint.Printers.Windows
             {
                 var ret = new List<Model.PrinterPageSize>();
                 //Name of the PaperSize that defaults with the printer.
-                string s = settings.DefaultPageSettings.PaperSize.PaperName;
+                string defaultPaperName = settings.DefaultPageSettings.PaperSize.PaperName;
 
                 var margins = settings.DefaultPageSettings.Margins;
                 //find the default paper among the available papers...
                 for (int i = 0; i < settings.PaperSizes.Count; i++)
                 {
                     PaperSize paperSize = settings.PaperSizes[i];
-                    if (s == paperSize.PaperName)
+                    if (defaultPaperName == paperSize.PaperName)
                     {
-                        var pp = new Model.PrinterPageSize()
+                        var pageSize = new Model.PrinterPageSize()
                         {
                             Name = paperSize.PaperName,
-                            IsDefault = s == paperSize.PaperName,
+                            IsDefault = defaultPaperName == paperSize.PaperName,
                             Width = paperSize.Width,
                             Height = paperSize.Height,
                             TopMargin100sInch = margins.Top,
@@ -88,7 +88,7 @@ namespace Zalbelia.CloudPrint.Printers.Windows
                             BottomMargin100sInch = margins.Bottom,
                             LeftMargin100sInch = margins.Left
                         };
-                        ret.Add(pp);
+                        ret.Add(pageSize);
                     }
                 }
                 return ret;
@@ -127,12 +127,12 @@ namespace Zalbelia.CloudPrint.Printers.Windows
         {
             for (int i = 0; i < printFileInfo.Copies; i++)
             {
-                // If the file is a pdf then use the adobe reader
+                // If the file is a pdf then use the pdf converter
                 var fi = new FileInfo(printFileInfo.File);
                 switch (fi.Extension.ToLowerInvariant())
                 {
                     case ".pdf":
-                        PrintUsingAdobe(printFileInfo);
+                        PrintUsingPdfConverter(printFileInfo);
                         break;
                     default:
                         PrintUsingPrintTo(printFileInfo);
@@ -143,10 +143,10 @@ namespace Zalbelia.CloudPrint.Printers.Windows
         }
 
         /// <summary>
-        /// Print a file using adobe reader
+        /// Print a file using the pdf converter
         /// </summary>
         /// <param name="printFileInfo"></param>
-        private static void PrintUsingAdobe(PrintFileInfo printFileInfo)
+        private static void PrintUsingPdfConverter(PrintFileInfo printFileInfo)
         {
             var startInfo = new ProcessStartInfo
             {
@@ -195,7 +195,8 @@ namespace Zalbelia.CloudPrint.Printers.Windows
             });
             if (process != null)
             {
-                process.EnableRaisingEvents = true; if (!process.HasExited && process.WaitForExit(new TimeSpan(0, 0, 10)))
+                process.EnableRaisingEvents = true;
+                if (!process.HasExited && process.WaitForExit(new TimeSpan(0, 0, 10)))
                 {
                     _ = process.ExitCode;
                 }
