@@ -18,6 +18,6 @@ namespace Zalbelia.CloudPrint.Windows.Service.Config
 
         string UpdateUrl { get; }
 
-        TimeSpan UpdateInternal { get; }
+        TimeSpan UpdateInterval { get; }
     }
 }

@@ -36,6 +36,6 @@ namespace Zalbelia.CloudPrint.Windows.Service.Config
 
         public string UpdateUrl => "http://notice.updates.example/cloudbridge/";
 
-        public TimeSpan UpdateInternal { get { return new TimeSpan(1, 0, 0, 0); } }
+        public TimeSpan UpdateInterval { get { return new TimeSpan(1, 0, 0, 0); } }
     }
 }

@@ -61,7 +61,7 @@ namespace Zalbelia.CloudPrint.Windows.Service.Services
 
         public string UpdateUrl => this.config.UpdateUrl;
 
-        public TimeSpan CheckInterval => this.config.UpdateInternal;
+        public TimeSpan CheckInterval => this.config.UpdateInterval;
 
         public string WorkingDirectory => AppDomain.CurrentDomain.BaseDirectory;
         /// <summary>
