@@ -7,7 +7,7 @@ using Zalbelia.DataStructure;
 namespace Zalbelia.CloudPrint.Windows.Service;
 
 /// <summary>
-/// This is a serviced that will periodically check if there is an update available for the cloud print windows app. 
+/// This is a service that will periodically check if there is an update available for the cloud print windows app. 
 /// </summary>
 public class CloudPrintUpdater: IDisposable
 {
@@ -35,7 +35,7 @@ public class CloudPrintUpdater: IDisposable
     /// <remarks>
     /// Some environments are misconfigured so we cannot mix up a directory and a file location.
     /// </remarks>
-    public string CLIENT_PRINT_SERVICE = $"Zalbelia.CloudPrint.Windows.Service.exe"; 
+    public string CLIENT_PRINT_SERVICE = "Zalbelia.CloudPrint.Windows.Service.exe"; 
     
     public CloudPrintUpdater(ILogger<CloudPrintUpdater> logger, IAppData appData, RestartWindowsService restartWindowsService)
     {
@@ -101,16 +101,14 @@ public class CloudPrintUpdater: IDisposable
         {
             case HttpStatusCode.OK:
                 var rawString = await result.Content.ReadAsStringAsync();
-                var raw = rawString;
-                var value = JsonConvert.DeserializeObject<CloudPrintVersion>(raw);
+                var value = JsonConvert.DeserializeObject<CloudPrintVersion>(rawString);
                 return Result.Of(value!);
             case HttpStatusCode.NotFound:
                 return Result.NotFound<CloudPrintVersion>();
             default:
                 try
                 {
-                    var rawMessageString = await result.Content.ReadAsStringAsync();
-                    var rawMessage = rawMessageString;
+                    var rawMessage = await result.Content.ReadAsStringAsync();
                     return Result.Fatal<CloudPrintVersion>($"Unexpected error {result.StatusCode}", rawMessage);
                 }
                 catch (Exception ex)
@@ -143,8 +141,7 @@ public class CloudPrintUpdater: IDisposable
             return Result.Of(false);
         }
 
-        var result = await UpdateRunningService(remoteVersion, workingDirectory, file);
-        return result;
+        return await UpdateRunningService(remoteVersion, workingDirectory, file);
     }
     
     /// <summary>
@@ -233,8 +230,7 @@ public class CloudPrintUpdater: IDisposable
             default:
                 try
                 {
-                    var rawMessageString = await result.Content.ReadAsStringAsync();
-                    var rawMessage = rawMessageString;
+                    var rawMessage = await result.Content.ReadAsStringAsync();
                     return Result.Fatal<bool>($"Unexpected error {result.StatusCode}", rawMessage);
                 }
                 catch (Exception ex)
