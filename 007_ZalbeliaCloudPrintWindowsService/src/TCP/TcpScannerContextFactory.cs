@@ -4,17 +4,17 @@ namespace Zalbelia.CloudPrint.Windows.Service.TCP;
 
 public class TcpScannerContextFactory
 {
-    private readonly ILoggerFactory LoggerFactor;
+    private readonly ILoggerFactory LoggerFactory;
 
-    public TcpScannerContextFactory(ILoggerFactory loggerFactor)
+    public TcpScannerContextFactory(ILoggerFactory loggerFactory)
     {
-        LoggerFactor = loggerFactor;
+        LoggerFactory = loggerFactory;
     }
 
     public TcpScannerContext Create(Scanner scanner, ITcpConnection connection,
         ITcpMessageHandler messageHandler)
     {
-        var logger = LoggerFactor.CreateLogger<ITcpScannerState>();
+        var logger = LoggerFactory.CreateLogger<ITcpScannerState>();
         return new TcpScannerContext(scanner, connection, messageHandler, logger);
     }
 }
