@@ -15,10 +15,10 @@ public class RestartWindowsService
     
     public virtual void CrashServiceForRestart()
     {
-        var thread = new Thread((() =>
+        var thread = new Thread(() =>
         {
             throw new Exception("Force restart...");
-        }));
+        });
         thread.Start();
     }
 }

@@ -79,9 +79,7 @@ public class ScannerContextCollection
         var mqttScanner = MqttScannerAdapter.ToMqttScanner(scanner);
         var mqttConnection = new MqttConnection(mqttScanner);
 
-        var context = MqttScannerContextFactory.Create(scanner, mqttConnection, MqttMessageHandler);
-
-        return context;
+        return MqttScannerContextFactory.Create(scanner, mqttConnection, MqttMessageHandler);
     }
 
     private IScannerContext CreateTCPScannerContext(Model.Scanner scanner)
@@ -89,10 +87,7 @@ public class ScannerContextCollection
         var tcpScanner = TcpScannerAdapter.ToTcpScanner(scanner);
         var tcpConnection = new TcpConnection(tcpScanner);
 
-        var context = TcpScannerContextFactory.Create(scanner, tcpConnection, TcpMessageHandler);
-
-        return context;
-        
+        return TcpScannerContextFactory.Create(scanner, tcpConnection, TcpMessageHandler);
     }
 
     private void Remove(IReadOnlyList<Model.Scanner> scanners, CancellationToken cancellationToken)

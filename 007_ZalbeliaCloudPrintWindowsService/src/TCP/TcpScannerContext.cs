@@ -70,22 +70,14 @@ public class TcpScannerContext : IScannerContext
 
     private Task OnConnected(TcpConnectionConnectedEventArgs args)
     {
-        return Ctx.Run(_ =>
-        {
-            var state = new TcpScannerConnectedState(SharedState);
-            return new StateChanged<ITcpScannerState>(state);
-        });
+        return Ctx.Run(_ => new StateChanged<ITcpScannerState>(new TcpScannerConnectedState(SharedState)));
     }
 
     private async Task OnDisconnected(TcpConnectionDisconnectedEventArgs args)
     {
         if (args.Terminated)
         {
-            await Ctx.Run(_ =>
-            {
-                var state = new TcpScannerTerminatedState(SharedState);
-                return new StateChanged<ITcpScannerState>(state);
-            });
+            await Ctx.Run(_ => new StateChanged<ITcpScannerState>(new TcpScannerTerminatedState(SharedState)));
             return;
         }
 
@@ -94,8 +86,7 @@ public class TcpScannerContext : IScannerContext
             if (state is TcpScannerDisconnectedState)
                 return new Ignored<ITcpScannerState>();
 
-            var disconnectState = new TcpScannerDisconnectedState(SharedState);
-            return new StateChanged<ITcpScannerState>(disconnectState);
+            return new StateChanged<ITcpScannerState>(new TcpScannerDisconnectedState(SharedState));
         });
 
         // reconnect

@@ -71,11 +71,7 @@ public class TcpScannerDisconnectedState : ITcpScannerState
 
     public Task Disconnect(CancellationToken cancellationToken)
     {
-        return Ctx.Run(_ =>
-        {
-            var state = new TcpScannerTerminatedState(SharedState);
-            return new StateChanged<ITcpScannerState>(state);
-        });
+        return Ctx.Run(_ => new StateChanged<ITcpScannerState>(new TcpScannerTerminatedState(SharedState)));
     }
 }
 
@@ -127,11 +123,7 @@ public class TcpScannerTerminatedState : ITcpScannerState
 
     public async Task Connect(CancellationToken cancellationToken)
     {
-        await Ctx.Run(_ =>
-        {
-            var state = new TcpScannerInitializedState(SharedState);
-            return new StateChanged<ITcpScannerState>(state);
-        });
+        await Ctx.Run(_ => new StateChanged<ITcpScannerState>(new TcpScannerInitializedState(SharedState)));
         await Ctx.Execute(state => state.Connect(cancellationToken));
     }
 
