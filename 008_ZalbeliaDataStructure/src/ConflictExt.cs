@@ -13,15 +13,15 @@ public static class ConflictExt
     {
         return @this.Type switch
         {
-            EntityConflictType.Success => BindSuccess1(),
-            EntityConflictType.Warning => BindWarning1(),
+            EntityConflictType.Success => BindSuccess(),
+            EntityConflictType.Warning => BindWarning(),
             EntityConflictType.Fatal => ((IEntityConflictFatal<T, TCheckingType, TAction>)@this).To<TR>(),
             EntityConflictType.Issue => ((IEntityConflictIssueFatal<T, TCheckingType, TAction>)@this).To<TR>(),
-            EntityConflictType.IssuePartialSuccess => BindIssuePartial1(),
+            EntityConflictType.IssuePartialSuccess => BindIssuePartial(),
             _ => throw new UnknownTypeException($"Unknown type of {@this.Type}")
         };
 
-        IEntityConflict<TR, TCheckingType, TAction> BindIssuePartial1()
+        IEntityConflict<TR, TCheckingType, TAction> BindIssuePartial()
         {
             var issue = (IEntityConflictPartialSuccess<T, TCheckingType, TAction>)@this;
             var result = bind(issue.CheckedValue);
@@ -29,13 +29,13 @@ public static class ConflictExt
             return BindHandleCombineIssuePartial(@this, result, issue);
         }
 
-        IEntityConflict<TR, TCheckingType, TAction> BindSuccess1()
+        IEntityConflict<TR, TCheckingType, TAction> BindSuccess()
         {
             var success = (IEntityConflictSuccess<T, TCheckingType, TAction>)@this;
             return bind(success.CheckedValue);
         }
 
-        IEntityConflict<TR, TCheckingType, TAction> BindWarning1()
+        IEntityConflict<TR, TCheckingType, TAction> BindWarning()
         {
             var oldWarning = (IEntityConflictWarning<T, TCheckingType, TAction>)@this;
             var result = bind(oldWarning.CheckedValue);
@@ -532,12 +532,12 @@ public static class ConflictExt
 
     public static IEntityConflict<T, TCheckingValue, TAction> Return<T, TCheckingValue, TAction>(
         T value,
-        TCheckingValue c
+        TCheckingValue checkingValue
     )
         where TAction : IAction
     {
         return new EntityConflictSuccess<T, TCheckingValue, TAction>(
-            c,
+            checkingValue,
             value
         );
     }
@@ -557,13 +557,13 @@ public static class ConflictExt
 
     public static IEntityConflict<T, TCheckingValue, TAction> Warning<T, TCheckingValue, TAction>(
         T value,
-        TCheckingValue c,
+        TCheckingValue checkingValue,
         IReadOnlyList<BaseMessage> warnings
     )
         where TAction : IAction
     {
         return new EntityConflictWarning<T, TCheckingValue, TAction>(
-            c,
+            checkingValue,
             value,
             warnings
         );
@@ -598,38 +598,38 @@ public static class ConflictExt
         return new EntityConflictIssuePartialSuccess<T, TCheckingType, TAction>(value, checkingValue, []);
     }
 
-    extension<T, TCheckingType, TAction>(IEntityConflict<T, TCheckingType, TAction> v)
+    extension<T, TCheckingType, TAction>(IEntityConflict<T, TCheckingType, TAction> @this)
         where TAction : IAction
     {
         public IEntityConflict<TR, TCheckingType, TAction> SelectResult<TR>(
             Func<T, IResultMonad<TR>> func
         )
         {
-            return v.Type switch
+            return @this.Type switch
             {
-                EntityConflictType.Success => VBind(),
-                EntityConflictType.Warning => LBind(),
-                EntityConflictType.IssuePartialSuccess => RBind(),
-                EntityConflictType.Issue => ((IEntityConflictIssueFatal<T, TCheckingType, TAction>)v).To<TR>(),
-                EntityConflictType.Fatal => ((IEntityConflictFatal<T, TCheckingType, TAction>)v).To<TR>(),
-                _ => throw new ArgumentException($"Unknown type of {v.Type}", nameof(v))
+                EntityConflictType.Success => BindSuccess(),
+                EntityConflictType.Warning => BindWarning(),
+                EntityConflictType.IssuePartialSuccess => BindPartialSuccess(),
+                EntityConflictType.Issue => ((IEntityConflictIssueFatal<T, TCheckingType, TAction>)@this).To<TR>(),
+                EntityConflictType.Fatal => ((IEntityConflictFatal<T, TCheckingType, TAction>)@this).To<TR>(),
+                _ => throw new ArgumentException($"Unknown type of {@this.Type}", nameof(@this))
             };
 
-            IEntityConflict<TR, TCheckingType, TAction> LBind()
+            IEntityConflict<TR, TCheckingType, TAction> BindWarning()
             {
-                var warning = (IEntityConflictWarning<T, TCheckingType, TAction>)v;
+                var warning = (IEntityConflictWarning<T, TCheckingType, TAction>)@this;
                 return WhenWarning(func.Invoke(warning.Result), warning);
             }
 
-            IEntityConflict<TR, TCheckingType, TAction> RBind()
+            IEntityConflict<TR, TCheckingType, TAction> BindPartialSuccess()
             {
-                var partialSuccess = (IEntityConflictPartialSuccess<T, TCheckingType, TAction>)v;
+                var partialSuccess = (IEntityConflictPartialSuccess<T, TCheckingType, TAction>)@this;
                 return WhenPartialSuccess(func.Invoke(partialSuccess.Result), partialSuccess);
             }
 
-            IEntityConflict<TR, TCheckingType, TAction> VBind()
+            IEntityConflict<TR, TCheckingType, TAction> BindSuccess()
             {
-                var success = (IEntityConflictSuccess<T, TCheckingType, TAction>)v;
+                var success = (IEntityConflictSuccess<T, TCheckingType, TAction>)@this;
                 return WhenSuccess(func.Invoke(success.Result), success);
             }
         }
@@ -638,47 +638,47 @@ public static class ConflictExt
             Func<T, Task<IResultMonad<TR>>> func
         )
         {
-            switch (v.Type)
+            switch (@this.Type)
             {
                 case EntityConflictType.Success:
                 {
-                    var success = (IEntityConflictSuccess<T, TCheckingType, TAction>)v;
+                    var success = (IEntityConflictSuccess<T, TCheckingType, TAction>)@this;
                     return WhenSuccess(await func(success.Result), success);
                 }
                 case EntityConflictType.Warning:
                 {
-                    var warning = (IEntityConflictWarning<T, TCheckingType, TAction>)v;
+                    var warning = (IEntityConflictWarning<T, TCheckingType, TAction>)@this;
                     return WhenWarning(await func(warning.Result), warning);
                 }
                 case EntityConflictType.IssuePartialSuccess:
                 {
-                    var issue = (IEntityConflictPartialSuccess<T, TCheckingType, TAction>)v;
+                    var issue = (IEntityConflictPartialSuccess<T, TCheckingType, TAction>)@this;
                     return WhenPartialSuccess(await func(issue.Result), issue);
                 }
                 case EntityConflictType.Issue:
-                    return ((IEntityConflictIssueFatal<T, TCheckingType, TAction>)v).To<TR>();
+                    return ((IEntityConflictIssueFatal<T, TCheckingType, TAction>)@this).To<TR>();
                 case EntityConflictType.Fatal:
-                    return ((IEntityConflictFatal<T, TCheckingType, TAction>)v).To<TR>();
+                    return ((IEntityConflictFatal<T, TCheckingType, TAction>)@this).To<TR>();
                 default:
-                    throw new ArgumentException($"Unknown type of {v.Type}", nameof(v));
+                    throw new ArgumentException($"Unknown type of {@this.Type}", nameof(@this));
             }
         }
     }
 
-    extension<T, TCheckingType, TAction>(Task<IEntityConflict<T, TCheckingType, TAction>> vT) where TAction : IAction
+    extension<T, TCheckingType, TAction>(Task<IEntityConflict<T, TCheckingType, TAction>> thisT) where TAction : IAction
     {
         public async Task<IEntityConflict<TR, TCheckingType, TAction>> SelectResult<TR>(
             Func<T, Task<IResultMonad<TR>>> func
         )
         {
-            return await (await vT).SelectResult(func);
+            return await (await thisT).SelectResult(func);
         }
 
         public async Task<IEntityConflict<TR, TCheckingType, TAction>> SelectResult<TR>(
             Func<T, IResultMonad<TR>> func
         )
         {
-            return await (await vT).SelectResult(c => Task.FromResult(func(c)));
+            return await (await thisT).SelectResult(c => Task.FromResult(func(c)));
         }
     }
 
@@ -782,46 +782,46 @@ public static class ConflictExt
         throw new UnknownTypeException($"Unknown type of {result.GetType()}");
     }
 
-    extension<T, TOriginal, TAction>(IEntityConflict<T, TOriginal, TAction> v)
+    extension<T, TOriginal, TAction>(IEntityConflict<T, TOriginal, TAction> @this)
         where TAction : IAction
     {
         public IEntityConflict<TR, TOriginal, TAction> Select<TR>(
             Func<T, TR> func
         )
         {
-            return v.Type switch
+            return @this.Type switch
             {
-                EntityConflictType.Success => VBind(),
-                EntityConflictType.Warning => LBind(),
-                EntityConflictType.IssuePartialSuccess => RBind(),
-                EntityConflictType.Issue => ((IEntityConflictIssueFatal<T, TOriginal, TAction>)v).To<TR>(),
-                EntityConflictType.Fatal => ((IEntityConflictFatal<T, TOriginal, TAction>)v).To<TR>(),
-                _ => throw new ArgumentException($"Unknown type of {v.Type}", nameof(v))
+                EntityConflictType.Success => BindSuccess(),
+                EntityConflictType.Warning => BindWarning(),
+                EntityConflictType.IssuePartialSuccess => BindPartialSuccess(),
+                EntityConflictType.Issue => ((IEntityConflictIssueFatal<T, TOriginal, TAction>)@this).To<TR>(),
+                EntityConflictType.Fatal => ((IEntityConflictFatal<T, TOriginal, TAction>)@this).To<TR>(),
+                _ => throw new ArgumentException($"Unknown type of {@this.Type}", nameof(@this))
             };
 
-            IEntityConflict<TR, TOriginal, TAction> LBind()
+            IEntityConflict<TR, TOriginal, TAction> BindWarning()
             {
-                var warning = (IEntityConflictWarning<T, TOriginal, TAction>)v;
-                var left = func(warning.Result);
-                return new EntityConflictWarning<TR, TOriginal, TAction>(warning.CheckedValue, left, warning.Warnings);
+                var warning = (IEntityConflictWarning<T, TOriginal, TAction>)@this;
+                var result = func(warning.Result);
+                return new EntityConflictWarning<TR, TOriginal, TAction>(warning.CheckedValue, result, warning.Warnings);
             }
 
-            IEntityConflict<TR, TOriginal, TAction> RBind()
+            IEntityConflict<TR, TOriginal, TAction> BindPartialSuccess()
             {
-                var partialSuccess = (IEntityConflictPartialSuccess<T, TOriginal, TAction>)v;
-                var right = func(partialSuccess.Result);
+                var partialSuccess = (IEntityConflictPartialSuccess<T, TOriginal, TAction>)@this;
+                var result = func(partialSuccess.Result);
                 return new EntityConflictIssuePartialSuccess<TR, TOriginal, TAction>
                 (
-                    right,
+                    result,
                     partialSuccess.CheckedValue,
                     partialSuccess.Warnings,
                     partialSuccess.Issues
                 );
             }
 
-            IEntityConflict<TR, TOriginal, TAction> VBind()
+            IEntityConflict<TR, TOriginal, TAction> BindSuccess()
             {
-                var success = (IEntityConflictSuccess<T, TOriginal, TAction>)v;
+                var success = (IEntityConflictSuccess<T, TOriginal, TAction>)@this;
                 var result = func(success.Result);
                 return new EntityConflictSuccess<TR, TOriginal, TAction>(success.CheckedValue, result);
             }
@@ -831,53 +831,53 @@ public static class ConflictExt
             Func<T, Task<TR>> func
         )
         {
-            switch (v.Type)
+            switch (@this.Type)
             {
                 case EntityConflictType.Success:
                 {
-                    var success = (IEntityConflictSuccess<T, TOriginal, TAction>)v;
+                    var success = (IEntityConflictSuccess<T, TOriginal, TAction>)@this;
                     var result = await func(success.Result);
                     return new EntityConflictSuccess<TR, TOriginal, TAction>(success.CheckedValue, result);
                 }
                 case EntityConflictType.Warning:
                 {
-                    var warning = (IEntityConflictWarning<T, TOriginal, TAction>)v;
-                    var left = await func(warning.Result);
+                    var warning = (IEntityConflictWarning<T, TOriginal, TAction>)@this;
+                    var result = await func(warning.Result);
                     return new EntityConflictWarning<TR, TOriginal, TAction>(
                         warning.CheckedValue,
-                        left,
+                        result,
                         warning.Warnings
                     );
                 }
                 case EntityConflictType.IssuePartialSuccess:
                 {
-                    var partialSuccess = (IEntityConflictPartialSuccess<T, TOriginal, TAction>)v;
-                    var right = await func(partialSuccess.Result);
+                    var partialSuccess = (IEntityConflictPartialSuccess<T, TOriginal, TAction>)@this;
+                    var result = await func(partialSuccess.Result);
                     return new EntityConflictIssuePartialSuccess<TR, TOriginal, TAction>
                     (
-                        right,
+                        result,
                         partialSuccess.CheckedValue,
                         partialSuccess.Warnings,
                         partialSuccess.Issues
                     );
                 }
                 case EntityConflictType.Issue:
-                    return ((IEntityConflictIssueFatal<T, TOriginal, TAction>)v).To<TR>();
+                    return ((IEntityConflictIssueFatal<T, TOriginal, TAction>)@this).To<TR>();
                 case EntityConflictType.Fatal:
-                    return ((IEntityConflictFatal<T, TOriginal, TAction>)v).To<TR>();
+                    return ((IEntityConflictFatal<T, TOriginal, TAction>)@this).To<TR>();
                 default:
-                    throw new ArgumentException($"Unknown type of {v.Type}", nameof(v));
+                    throw new ArgumentException($"Unknown type of {@this.Type}", nameof(@this));
             }
         }
     }
 
-    extension<T, TOriginal, TAction>(Task<IEntityConflict<T, TOriginal, TAction>> vT) where TAction : IAction
+    extension<T, TOriginal, TAction>(Task<IEntityConflict<T, TOriginal, TAction>> thisT) where TAction : IAction
     {
         public async Task<IEntityConflict<TR, TOriginal, TAction>> Select<TR>(
             Func<T, Task<TR>> func
         )
         {
-            return await (await vT).Select(func);
+            return await (await thisT).Select(func);
         }
     }
 
@@ -888,8 +888,7 @@ public static class ConflictExt
             Func<IEntityConflict<T, TCheckValue, TAction>, Task<IEntityConflict<T, TCheckValue, TAction>>> func
         )
         {
-            var r = await @this;
-            return await func(r);
+            return await func(await @this);
         }
     }
 
@@ -945,14 +944,12 @@ public static class ConflictExt
     {
         public async Task<IEntityConflict<T, TCheckedValue, TAction>> ToPartialSuccess(T resultValue)
         {
-            var r = await @this;
-            return r.ToPartialSuccess(resultValue);
+            return (await @this).ToPartialSuccess(resultValue);
         }
 
         public async Task<IEntityConflict<T, TCheckedValue, TAction>> ToPartialSuccess(Func<T> resultValue)
         {
-            var r = await @this;
-            return r.ToPartialSuccess(resultValue);
+            return (await @this).ToPartialSuccess(resultValue);
         }
     }
 
@@ -1175,8 +1172,7 @@ public static class ConflictExt
     )
         where TAction : IAction
     {
-        var result = await thisT;
-        return result.UnwrapEntityConflict(defaultCheckingValue);
+        return (await thisT).UnwrapEntityConflict(defaultCheckingValue);
     }
 
     public static IConflict<T> From<T>(this ApiResultMessage message)
