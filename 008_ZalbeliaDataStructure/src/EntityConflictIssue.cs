@@ -230,11 +230,11 @@ public class
     {
         // Built from the ActionRequired lists; suggestions and entry warnings never block the
         // result here.
-        var errorsFromSuggestionsOnly = Issues.SelectMany(val =>
+        var errorsFromActionRequired = Issues.SelectMany(val =>
             val.Value.ActionRequired.Select(v => v.Action.ToBaseError(val.Key)));
         var errorsFromConflictFatal = Issues.Values.SelectMany(val =>
             val.ConflictFatals.SelectMany(v => v.Errors));
-        var totalErrors = errorsFromConflictFatal.Union(errorsFromSuggestionsOnly).ToList();
+        var totalErrors = errorsFromConflictFatal.Union(errorsFromActionRequired).ToList();
 
         // Example: one entry with one action-required item gives one error and a fatal result.
         // Entries holding only suggestions return Of(Result), and the collected warnings are
@@ -244,7 +244,7 @@ public class
             // These are lazy queries, enumerated again here. Union removes duplicates, so the list
             // holds the same errors with the action-required ones first.
             return Zalbelia.DataStructure.Result.Fatal<T>(
-                errorsFromSuggestionsOnly.Union(totalErrors).ToList(), Warnings);
+                errorsFromActionRequired.Union(totalErrors).ToList(), Warnings);
         }
 
         return Zalbelia.DataStructure.Result.Of(Result);
