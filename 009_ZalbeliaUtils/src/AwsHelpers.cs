@@ -15,11 +15,11 @@ public static class AwsHelpers
         var bucketPos = documentUri.IndexOf(bucketName, StringComparison.OrdinalIgnoreCase);
         if (bucketPos < 0)
             throw new S3DocumentParseException(documentUri, bucketName);
-        var id = documentUri.IndexOf("/", bucketPos + bucketName.Length);
-        if (id < 0)
+        var slashPos = documentUri.IndexOf("/", bucketPos + bucketName.Length);
+        if (slashPos < 0)
             throw new S3DocumentParseException(documentUri, bucketName);
-        var s3Bucket = documentUri.Substring(0, id);
-        var documentKey = documentUri.Substring(id + 1);
+        var s3Bucket = documentUri.Substring(0, slashPos);
+        var documentKey = documentUri.Substring(slashPos + 1);
         return new S3DocumentUri(s3Bucket, documentKey);
     }
 }

@@ -15,12 +15,12 @@ public static class Compression
 
     public static byte[] Compress(this byte[] bytes)
     {
-        using var uncompressedStream = new MemoryStream(bytes.Length);
-        using (var compressedStream = new GZipStream(uncompressedStream, CompressionMode.Compress))
+        using var resultStream = new MemoryStream(bytes.Length);
+        using (var compressedStream = new GZipStream(resultStream, CompressionMode.Compress))
         using (var original = new MemoryStream(bytes))
         {
             original.CopyTo(compressedStream);
         }
-        return uncompressedStream.ToArray();
+        return resultStream.ToArray();
     }
 }

@@ -13,18 +13,18 @@ public static class QueryParams
         if (string.IsNullOrWhiteSpace(s))
             return Array.Empty<int>();
 
-        var p = s.Split(",");
+        var parts = s.Split(",");
 
-        var i = new List<int>(p.Length);
+        var values = new List<int>(parts.Length);
 
-        foreach (var d in p)
+        foreach (var part in parts)
         {
-            if (int.TryParse(d, out var n))
-                i.Add(n);
+            if (int.TryParse(part, out var value))
+                values.Add(value);
             else
                 throw new ArgumentException($"Expected the value to be numeric {s}", nameof(s));
         }
 
-        return i;
+        return values;
     }
 }

@@ -38,9 +38,9 @@ public static class ReflectionHelper
     public static IEnumerable<Type> GetTypeForAttribute(Type attribute, string thisNameSpace)
     {
         var assemblies = AppDomain.CurrentDomain.GetAssemblies();
-        foreach (var assem in assemblies)
+        foreach (var assembly in assemblies)
         {
-            var types = assem.GetTypes();
+            var types = assembly.GetTypes();
             foreach (var type in types)
             {
                 if (type.Namespace?.ToUpper().StartsWith("ZALBELIA") != true)
@@ -89,8 +89,8 @@ public static class ReflectionHelper
             if (body.Member is PropertyInfo property)
             {
                 var instanceParameter = Expression.Parameter(typeof(T), "p");
-                var valueParmemeter = Expression.Parameter(typeof(TR), "v");
-                var lambda = Expression.Lambda<Action<T, TR>>(Expression.Assign(Expression.Property(instanceParameter, property), valueParmemeter), instanceParameter, valueParmemeter);
+                var valueParameter = Expression.Parameter(typeof(TR), "v");
+                var lambda = Expression.Lambda<Action<T, TR>>(Expression.Assign(Expression.Property(instanceParameter, property), valueParameter), instanceParameter, valueParameter);
                 return lambda.Compile();
             }
 
