@@ -133,16 +133,16 @@ public static class ColumnArrayExt
             
         var list = Expression.Parameter(listReflection, "columnObjects");
             
-        var object1 = Expression.Variable(listType, "genericObject");
+        var genericObject = Expression.Variable(listType, "genericObject");
 
         // Compiles a lambda that casts the untyped list to IReadOnlyList<ColumnObject<type>> and
         // passes it to the ColumnArray<type> constructor; the delegate is rebuilt on every Create
         // call and is not cached.
         return Expression.Lambda<Func<System.Collections.IList, IColumnValue>>(
         Expression.Block(
-            new[] { object1 },
-            Expression.Assign(object1, Expression.Convert(list, listType)),
-            Expression.New(constructor, object1)
+            new[] { genericObject },
+            Expression.Assign(genericObject, Expression.Convert(list, listType)),
+            Expression.New(constructor, genericObject)
             )
         , list).Compile();
 

@@ -172,9 +172,9 @@ public class ColumnObject<T> : IColumnObjectGeneric<T>
         // array.
         if (TryGetChild(fieldName, out var child))
         {
-            if (child is IColumnArray columnObject)
+            if (child is IColumnArray columnArray)
             {
-                return columnObject;
+                return columnArray;
             }
 
             throw new Exception("Expected a column to be a column array.");
@@ -272,15 +272,15 @@ public static class ColumnObjectExt
             throw new ArgumentException("Unable to get the constructor for the dictionary!");
         }
 
-        var object1 = Expression.Variable(typeof(string), "name");
+        var name = Expression.Variable(typeof(string), "name");
 
-        var object2 =
+        var children =
             Expression.Variable(typeof(Dictionary<string, IColumnValue>));
 
         // The two variables act as the lambda's parameters, so the delegate forwards name and
         // children straight to the constructor.
         return Expression.Lambda<Func<string, Dictionary<string, IColumnValue>, IColumnValue>>(
-        Expression.New(constructor, object1, object2), object1, object2).Compile();
+        Expression.New(constructor, name, children), name, children).Compile();
     }
 }
 
