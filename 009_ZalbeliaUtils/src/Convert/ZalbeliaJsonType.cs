@@ -172,8 +172,7 @@ public class ZalbeliaJsonType : JsonConverter
         {
             if (reader.TokenType == JsonToken.StartObject)
             {
-                value = ReadDateTime(reader, value);
-                return value;
+                return ReadDateTime(reader, value);
             }
 
             return value;
@@ -193,8 +192,7 @@ public class ZalbeliaJsonType : JsonConverter
         // type that does not have exactly two generic arguments.
         if (objectType.IsAssignableTo(typeof(System.Collections.IDictionary)))
         {
-            value = ReadInDictionary(reader, objectType, serializer);
-            return value;
+            return ReadInDictionary(reader, objectType, serializer);
         }
 
         // Sets and every other type: on the value property the reader steps onto the payload and the
@@ -226,12 +224,10 @@ public class ZalbeliaJsonType : JsonConverter
             throw new JsonReaderException();
         }
 
-        object? value;
         var type = types[1];
         // The map is created with its parameterless constructor before any token is read, so input
         // that is not a tagged object returns an empty map rather than null.
         var map = (System.Collections.IDictionary)Activator.CreateInstance(objectType)!;
-        value = map;
         if (reader.TokenType == JsonToken.StartObject)
         {
             while (reader.Read() && reader.TokenType != JsonToken.EndObject)
@@ -266,7 +262,7 @@ public class ZalbeliaJsonType : JsonConverter
             }
         }
 
-        return value;
+        return map;
     }
 
     private static object? ReadDateTime(JsonReader reader, object? value)
